@@ -150,7 +150,7 @@ namespace ConsoleApplication1
                             destinationPath = list_values[i];
                             if (File.Exists(sourcePath) && destinationPath != "")
                             {
-                                File.Copy(sourcePath, destinationPath);
+                                File.Copy(sourcePath, destinationPath, true);
                                 log("copied:\t" + sourcePath + "\t" + destinationPath);
                             }
                             else
