@@ -55,7 +55,7 @@ public class LauncherTests
                 Assert.True(p.WaitForExit(30000));
                 return output;
             }
-            for (int i = 0; i < 300 && !(File.Exists(Path.Combine(dir, "launch.txt")) && Log.Last().Contains(waitFor)); i++)
+            for (int i = 0; i < 300 && !(File.Exists(Path.Combine(dir, "launch.txt")) && (Log.LastOrDefault() ?? "").Contains(waitFor)); i++)
                 Thread.Sleep(100);
             p.Kill();
             p.WaitForExit();
