@@ -5,8 +5,7 @@ using System.Xml;
 internal class ConfigXmlHelper : IDisposable
 {
     protected string lastError;
-    protected 
-    XmlElement m_xelem;
+    protected XmlElement m_xelem;
     protected unsafe ConfigExecHelper* m_pluginFuncs;
     protected FileStream fileStream;
     protected XmlReader xmlReader;
@@ -18,10 +17,10 @@ internal class ConfigXmlHelper : IDisposable
         xmlReader = null;
     }
 
-    protected virtual void Dispose(bool A_0)
+    protected virtual void Dispose(bool disposing)
     {
-        // Streams are closed only when A_0 is true.
-        if (A_0)
+        // Streams are closed only when disposing is true.
+        if (disposing)
             CloseStreams();
     }
 
@@ -33,12 +32,10 @@ internal class ConfigXmlHelper : IDisposable
 
     private void CloseStreams()
     {
-        XmlReader reader = xmlReader;
-        if (reader != null)
-            reader.Close();
-        FileStream stream = fileStream;
-        if (stream != null)
-            stream.Close();
+        if (xmlReader != null)
+            xmlReader.Close();
+        if (fileStream != null)
+            fileStream.Close();
     }
 
     /// <summary>
@@ -57,7 +54,7 @@ internal class ConfigXmlHelper : IDisposable
             uint result;
             if (uint.TryParse(value, out result))
                 return result;
-            this.lastError = this.lastError + "Invalid value of attribute " + new string(name) + ": \"" + value + "\"";
+            this.lastError = this.lastError + "Invalid value of attribute " + attrName + ": \"" + value + "\"";
         }
         return default_val;
     }
@@ -75,7 +72,7 @@ internal class ConfigXmlHelper : IDisposable
             int result;
             if (int.TryParse(value, out result))
                 return result;
-            this.lastError = this.lastError + "Invalid value of attribute " + new string(name) + ": \"" + value + "\"";
+            this.lastError = this.lastError + "Invalid value of attribute " + attrName + ": \"" + value + "\"";
         }
         return default_val;
     }
