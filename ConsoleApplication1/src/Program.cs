@@ -98,7 +98,7 @@ namespace ConsoleApplication1
             {
                 if (list_keys[i] == "RegKeyValue")
                 {
-                    regkeyvalue = list_values[i];;
+                    regkeyvalue = list_values[i];
                 }
                 if (list_keys[i] == "RegKeyName")
                 {
